@@ -1,0 +1,56 @@
+using BepInEx.Configuration;
+using SpyraxiCore;
+using System;
+using UnityEngine.Events;
+
+namespace GameBalanceOptions
+{
+    /// <summary>
+    /// Pauses the game shortly after a murder is reported, by toggling the notebook button once.
+    /// </summary>
+    internal sealed class PauseOnMurderReportedCommand : ModCommand<bool>
+    {
+        /// <summary>
+        /// Delay in seconds before the toggle, so the report can show before play stops.
+        /// </summary>
+        private const Single SECONDS_PER_TICK = 1.5f;
+
+        public PauseOnMurderReportedCommand(ConfigFile config) : base(config) { }
+
+        /// <summary>
+        /// Mirrors the setting, but is forced false during undo so a murder detected mid-save
+        /// causes no pause.
+        /// </summary>
+        private Boolean _doPause;
+
+        protected override String ConfigSettingKey => "PauseOnMurderReported";
+        protected override String ConfigSettingCategory => "Other";
+        protected override String ConfigSettingDescription => "If true, will pause the game automatically a few moments after a murder is reported.";
+        protected override Boolean DefaultValue => true;
+
+        public override void NotifyUndoAndSuspendEffects()
+        {
+            _doPause = false;
+            base.NotifyUndoAndSuspendEffects();
+        }
+
+        protected override void OnSettingChanged(Boolean newValue)
+        {
+            _doPause = newValue;
+        }
+
+        public override void NotifyCustom(String eventDesc)
+        {
+            if (!_doPause)
+                return;
+
+            // Only reacts to the murder event string that Plugin sends for OnMurderDetected.
+            if (eventDesc != Plugin.ON_MURDER_DETECTED)
+                return;
+
+            // A toggle, not a set: if the notebook is already open when this fires, it closes
+            // instead.
+            new WaitInstruction(SECONDS_PER_TICK, new Action(InterfaceController.Instance.ToggleNotebookButton));
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using BepInEx.Configuration;
+using SpyraxiCore;
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace GameBalanceOptions
+{
+    /// <summary>
+    /// Keeps the player's illegal-action flag set for as long as any computer is logged in as
+    /// someone else, polled every 0.2 seconds.
+    /// </summary>
+    internal sealed class PublicCruncherUseIllegalCommand : ModCommand<bool>
+    {
+        private const Single SECONDS_PER_TICK = 0.2f;
+
+        public PublicCruncherUseIllegalCommand(ConfigFile config) : base(config) { }
+
+        private WaitInstruction? _waitInstruction;
+
+        protected override String ConfigSettingKey => "PublicCruncherUseIllegal";
+        protected override String ConfigSettingCategory => "Interactables";
+        protected override String ConfigSettingDescription => "If true, using a cruncher when logged in as someone else will constitute an illegal action.";
+        protected override Boolean DefaultValue => true;
+
+        public override void NotifyUndoAndSuspendEffects()
+        {
+            OnSettingChanged(false);
+            base.NotifyUndoAndSuspendEffects();
+        }
+
+        protected override void OnSettingChanged(Boolean newValue)
+        {
+            // Cancels the previous poll so that repeated enables never leave two polls writing the
+            // flag.
+            _waitInstruction?.Cancel();
+
+            if (!newValue)
+            {
+                // Clears the flag right away, since no poll will reset it after cancelling.
+                Player.Instance.illegalActionActive = false;
+                return;
+            }
+
+            // The last argument is the largest ulong, so the poll keeps running until it is
+            // cancelled.
+            _waitInstruction = new WaitInstruction(SECONDS_PER_TICK, new Action(() =>
+            {
+                // A computer counts only once past the boot and login screens, with a cursor
+                // shown, and only while the player is at a computer. Note that the player check
+                // does not test which computer this is.
+                var isAnyCardReaderInUseForIllegalAction = GameObject.FindObjectsOfType<ComputerController>()
+                    .Where(cc =>
+                        cc.loggedInAs != Player.Instance &&
+                        cc.currentApp.name != "Boot" &&
+                        cc.currentApp.name != "Login" &&
+                        cc.cursorImage != null &&
+                        Player.Instance.computerInteractable != null);
+
+                Player.Instance.illegalActionActive = isAnyCardReaderInUseForIllegalAction.Any();
+            }), UInt64.MaxValue);
+        }
+    }
+}
