@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UniverseLib;
 
 namespace GameBalanceOptions
 {
