@@ -18,8 +18,8 @@ namespace GameBalanceOptions
 
         private List<InteractableController>? _interactableControllers;
         /// <summary>
-        /// Ids of every note tied to a room or human passcode. It is filled once and then reused,
-        /// so passcodes created after that are not picked up.
+        /// Ids of every note tied to a room or human passcode. It is refilled on every enable, so it
+        /// holds the notes of the city loaded now.
         /// </summary>
         private readonly HashSet<int> _passcodeNoteIds = new();
         /// <summary>
@@ -82,31 +82,28 @@ namespace GameBalanceOptions
             if (!newValue)
                 return;
 
-            // The scan of rooms and humans happens only while the set is empty. It gathers
-            // passcodes into a HashSet so a passcode shared by a room and a human adds its notes
-            // once.
-            if (_passcodeNoteIds.Count == 0)
+            // The scan of rooms and humans runs on every enable, because another city may have
+            // been loaded since. It gathers passcodes into a HashSet so a passcode shared by a room
+            // and a human adds its notes once.
+            var rooms = ModHelpers.FindAllWithCast<NewRoom>();
+            var humans = ModHelpers.FindAllWithCast<Human>();
+
+            var allPasscodes = new HashSet<Passcode>();
+
+            rooms
+                .Where(r => r.passcode != null)
+                .ForEach(r => allPasscodes.Add(r.passcode));
+
+            humans
+                .Where(h => h.passcode != null)
+                .ForEach(h => allPasscodes.Add(h.passcode));
+
+            _passcodeNoteIds.Clear();
+            foreach (var passcode in allPasscodes)
             {
-                var rooms = ModHelpers.FindAllWithCast<NewRoom>();
-                var humans = ModHelpers.FindAllWithCast<Human>();
-
-                var allPasscodes = new HashSet<Passcode>();
-
-                rooms
-                    .Where(r => r.passcode != null)
-                    .ForEach(r => allPasscodes.Add(r.passcode));
-
-                humans
-                    .Where(h => h.passcode != null)
-                    .ForEach(h => allPasscodes.Add(h.passcode));
-
-                _passcodeNoteIds.Clear();
-                foreach (var passcode in allPasscodes)
+                foreach (var note in passcode.notes)
                 {
-                    foreach (var note in passcode.notes)
-                    {
-                        _passcodeNoteIds.Add(note);
-                    }
+                    _passcodeNoteIds.Add(note);
                 }
             }
 
