@@ -41,11 +41,7 @@ Step("Saved, 0.75 s", () =>
     Frames(.75f);
 });
 Step("0.5 s more", () => Frames(.5f));
-Step("The murder is solved", () =>
-{
-    city.Murders.activeMurders.Clear();
-    city.Murders.previousMurderers.Add(city.Citizen);
-});
+Step("The murder is solved", city.Murders.activeMurders.Clear);
 Step("Paused, 10 s", () =>
 {
     HarmonyHooksV33_17.OnGamePauseChange.Invoke(true);
@@ -57,10 +53,10 @@ Step("Unpaused, 10 s", () =>
     Frames(10f);
 });
 Step("EnablePlugin off", () => Setting<bool>("General", "EnablePlugin").Value = false);
-Step("EnablePlugin on, 1 s", () =>
+Step("EnablePlugin on, 1.5 s", () =>
 {
     Setting<bool>("General", "EnablePlugin").Value = true;
-    Frames(1f);
+    Frames(1.5f);
 });
 
 // The options off by default, switched on in play and back at the end.

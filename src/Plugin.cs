@@ -420,9 +420,9 @@ namespace GameBalanceOptions
 		}
 		public override void NotifyGamePauseChange(bool isPaused)
 		{
-			// Ticking stops while paused and restarts on unpause. This happens even when the
-			// config entry itself is off.
-			OnSettingChanged(!isPaused);
+			// Ticking stops while paused and restarts on unpause, only when the config entry is
+			// on.
+			OnSettingChanged(!isPaused && _entry.Value);
 			base.NotifyGamePauseChange(isPaused);
 		}
 
@@ -542,7 +542,7 @@ namespace GameBalanceOptions
 
 		public override void NotifyGamePauseChange(bool isPaused)
 		{
-			OnSettingChanged(!isPaused);
+			OnSettingChanged(!isPaused && _entry.Value);
 			base.NotifyGamePauseChange(isPaused);
 		}
 
