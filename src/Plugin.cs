@@ -294,6 +294,7 @@ namespace GameBalanceOptions
 				if (presetHash.Contains(record.Key))
 					presetHash[record.Key].Single().value = new(record.Value.x, record.Value.y);
 			}
+			ModHelpers.UpdatePrices();
 		}
 		private void UpdatePrices()
 		{
@@ -326,7 +327,7 @@ namespace GameBalanceOptions
 
 				// Dictionary.Add throws on a duplicate key, so two presets sharing a name would
 				// abort the loop part way, leaving some prices changed and others not.
-				_records.Add(preset.name, preset.value);
+				_records.Add(preset.presetName, preset.value);
 				Plugin.Logger.LogDebug($"Stored original prices for {preset.name}");
 
 				preset.value = new(newSellPrice, newBuyPrice);
