@@ -22,8 +22,8 @@ namespace GameBalanceOptions
         }
 
         /// <summary>
-        /// Prefix on SetOutlineActive: a true return lets the original run, and the return is the
-        /// negation of val.
+        /// Prefix on SetOutlineActive: a true return lets the original run. Turning an outline on is
+        /// skipped only while the command's setting is on.
         /// </summary>
         [HarmonyPatch(typeof(OutlineController), nameof(OutlineController.SetOutlineActive))]
         internal static class OutlineController_SetOutlineActive
@@ -33,7 +33,7 @@ namespace GameBalanceOptions
                 if (Plugin.AlertIndicatorsAndOutlineOffCommand == null)
                     return true;
 
-                return !val;
+                return !val || !Plugin.AlertIndicatorsAndOutlineOffCommand.SettingIsOn;
             }
         }
     }
