@@ -18,8 +18,8 @@ namespace GameBalanceOptions
 
         private List<InteractableController>? _interactableControllers;
         /// <summary>
-        /// Ids of every note tied to a room or human passcode. It is refilled on every enable, so it
-        /// holds the notes of the city loaded now.
+        /// Ids of every note tied to a room or human passcode. It is emptied whenever the change is
+        /// undone and refilled on every enable, so it holds the notes of the city loaded now.
         /// </summary>
         private readonly HashSet<int> _passcodeNoteIds = new();
         /// <summary>
@@ -78,6 +78,7 @@ namespace GameBalanceOptions
             _presetsDisabledInspect.AddActionToAll("Inspectable");
             _presetsDisabledInspect.ForEach(p => p.readingEnabled = true);
             _presetsDisabledInspect.Clear();
+            _passcodeNoteIds.Clear();
 
             if (!newValue)
                 return;
@@ -98,7 +99,6 @@ namespace GameBalanceOptions
                 .Where(h => h.passcode != null)
                 .ForEach(h => allPasscodes.Add(h.passcode));
 
-            _passcodeNoteIds.Clear();
             foreach (var passcode in allPasscodes)
             {
                 foreach (var note in passcode.notes)

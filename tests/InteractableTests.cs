@@ -85,6 +85,12 @@ namespace GameBalanceOptions.Tests
             HarmonyHooksV33_17.OnInteractableSpawnOrRespawn.Invoke(new Interactable { id = 102, preset = diary });
             Assert.False(diary.readingEnabled);
 
+            // Saving undoes the change, and a note spawned before it is redone stays readable.
+            HarmonyHooksV33_17.OnPreSave.Invoke();
+            var card = new InteractablePreset { presetName = "Card" };
+            HarmonyHooksV33_17.OnInteractableSpawnOrRespawn.Invoke(new Interactable { id = 102, preset = card });
+            Assert.True(card.readingEnabled);
+
             // The next city's passcode note has a new id, and its other note carries an id that
             // was a passcode note's in the first city.
             HarmonyHooksV33_17.OnGameTransitionToLoading.Invoke();
