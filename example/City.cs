@@ -55,7 +55,7 @@ public sealed class City
         GovDatabase = new CruncherAppPreset { name = "GovDatabase" };
         GovDatabase.onlyInAddresses.Add(new AddressPreset { name = "EnforcerOffice" });
         GovDatabase.onlyInAddresses.Add(new AddressPreset { name = "HospitalWard" });
-        Computer = new ComputerController { loggedInAs = Citizen, currentApp = GovDatabase, cursorImage = new() };
+        Computer = new ComputerController { loggedInAs = Citizen, currentApp = GovDatabase, cursorImage = new(), ic = new() };
     }
 
     private static InteractablePreset Preset(string presetName, float sell, float buy, params InteractableActionsPreset[] actions)

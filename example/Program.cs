@@ -19,7 +19,7 @@ Step("Main menu", HarmonyHooksV33_17.OnMainMenuStart.Invoke);
 Step("Game start", HarmonyHooksV33_17.OnGameStart.Invoke);
 Step("The player sits at a computer logged in as the citizen, 0.5 s", () =>
 {
-    city.Player.computerInteractable = new Interactable();
+    city.Player.computerInteractable = city.Computer.ic.interactable = new Interactable();
     Frames(.5f);
 });
 Step("The player is spotted", () =>

@@ -7,8 +7,8 @@ using UnityEngine;
 namespace GameBalanceOptions
 {
     /// <summary>
-    /// Keeps the player's illegal-action flag set for as long as any computer is logged in as
-    /// someone else, polled every 0.2 seconds.
+    /// Keeps the player's illegal-action flag set for as long as the computer the player is at is
+    /// logged in as someone else, polled every 0.2 seconds.
     /// </summary>
     internal sealed class PublicCruncherUseIllegalCommand : ModCommand<bool>
     {
@@ -47,15 +47,15 @@ namespace GameBalanceOptions
             _waitInstruction = new WaitInstruction(SECONDS_PER_TICK, new Action(() =>
             {
                 // A computer counts only once past the boot and login screens, with a cursor
-                // shown, and only while the player is at a computer. Note that the player check
-                // does not test which computer this is.
+                // shown, and only while the player is at this computer.
                 var isAnyCardReaderInUseForIllegalAction = GameObject.FindObjectsOfType<ComputerController>()
                     .Where(cc =>
                         cc.loggedInAs != Player.Instance &&
                         cc.currentApp.name != "Boot" &&
                         cc.currentApp.name != "Login" &&
                         cc.cursorImage != null &&
-                        Player.Instance.computerInteractable != null);
+                        Player.Instance.computerInteractable != null &&
+                        cc.ic.interactable == Player.Instance.computerInteractable);
 
                 Player.Instance.illegalActionActive = isAnyCardReaderInUseForIllegalAction.Any();
             }), UInt64.MaxValue);

@@ -141,6 +141,7 @@ public class ComputerController : MonoBehaviour
     public Human loggedInAs;
     public CruncherAppPreset currentApp;
     public Image cursorImage;
+    public InteractableController ic;
 
     public void SetComputerApp(CruncherAppPreset app, bool playSound) => currentApp = app;
 }

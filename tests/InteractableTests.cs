@@ -62,10 +62,11 @@ namespace GameBalanceOptions.Tests
 
             WaitInstruction.Tick(.2f);
             Assert.False(player.illegalActionActive);
-            player.computerInteractable = new Interactable();
+            player.computerInteractable = Host.City.Computer.ic.interactable = new Interactable();
             WaitInstruction.Tick(.2f);
             Assert.True(player.illegalActionActive);
             Host.City.Computer.loggedInAs = player;
+            new ComputerController { loggedInAs = Host.City.Citizen, currentApp = Host.City.GovDatabase, cursorImage = new(), ic = new() };
             WaitInstruction.Tick(.2f);
             Assert.False(player.illegalActionActive);
 
@@ -106,7 +107,7 @@ namespace GameBalanceOptions.Tests
         public void AComputerOnItsLoginApp_DoesNotMakeThePlayersUseIllegal()
         {
             Host.Start();
-            Host.City.Player.computerInteractable = new Interactable();
+            Host.City.Player.computerInteractable = Host.City.Computer.ic.interactable = new Interactable();
             Host.City.Computer.currentApp = new CruncherAppPreset { name = "Login" };
 
             WaitInstruction.Tick(.2f);
