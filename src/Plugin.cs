@@ -172,10 +172,6 @@ namespace GameBalanceOptions
 
 		protected override void OnSettingChanged(bool newValue)
 		{
-			ModHelpers.FindAllWithCast<ComputerController>()
-				.Where(c => c.loggedInAs != null)
-				.ForEach(c => c.SetComputerApp(c.currentApp, true));
-
 			var govDatabaseApps = ModHelpers.FindAllWithCast<CruncherAppPreset>()
 				.Where(preset => preset.name == "GovDatabase");
 
@@ -191,13 +187,15 @@ namespace GameBalanceOptions
 				.ForEach(preset => govDatabaseApps.ForEach(app => app.onlyInAddresses.Add(preset)));
 
 			// Only when the setting is off is HospitalWard added back alongside EnforcerOffice.
-			if (newValue)
+			if (!newValue)
 			{
-				return;
+				allAddresses.Where(ap => ap.name == "HospitalWard")
+					.ForEach(preset => govDatabaseApps.ForEach(app => app.onlyInAddresses.Add(preset)));
 			}
 
-			allAddresses.Where(ap => ap.name == "HospitalWard")
-				.ForEach(preset => govDatabaseApps.ForEach(app => app.onlyInAddresses.Add(preset)));
+			ModHelpers.FindAllWithCast<ComputerController>()
+				.Where(c => c.loggedInAs != null)
+				.ForEach(c => c.SetComputerApp(c.currentApp, true));
 		}
 	}
 	internal sealed class ItemPriceAdjustmentCommand : ModCommand<bool>
