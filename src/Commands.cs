@@ -283,14 +283,14 @@ namespace GameBalanceOptions
 			// touching PresetList before NotifyGameStarted has set it.
 			if (_records.Count == 0) return;
 
-			var presetHash = PresetList.ToLookup(ip => ip.presetName);
+			var presetsByName = PresetList.ToLookup(ip => ip.presetName);
 
 			foreach (var record in _records)
 			{
 				// A lookup key with no match yields an empty group, so the Contains check is
 				// needed. Single throws if more than one preset shares the name.
-				if (presetHash.Contains(record.Key))
-					presetHash[record.Key].Single().value = new(record.Value.x, record.Value.y);
+				if (presetsByName.Contains(record.Key))
+					presetsByName[record.Key].Single().value = new(record.Value.x, record.Value.y);
 			}
 			ModHelpers.UpdatePrices();
 		}
@@ -302,7 +302,7 @@ namespace GameBalanceOptions
 			ResetPrices();
 			_records.Clear();
 
-			var presetHash = PresetList.ToLookup(ip => ip.presetName);
+			var presetsByName = PresetList.ToLookup(ip => ip.presetName);
 
 			foreach (var preset in PresetList)
 			{
@@ -375,7 +375,7 @@ namespace GameBalanceOptions
 		private readonly ConfigEntry<float> _entryRecoveryTime;
 
 		private const int ESCALATION = 2;
-		private const bool PUBLIC_FAUX_PAUS = false;
+		private const bool PUBLIC_FAUX_PAS = false;
 		private const float RESPONSE_RANGE = 50f;
 		private const float SUSPICIOUS_ATTACK_THRESHOLD = 1;
 		private const float SUSPICIOUS_RATE_PER_TICK = 0.5f;
@@ -474,7 +474,7 @@ namespace GameBalanceOptions
 					}
 					else
 					{
-						murderer.ai.SetPersue(player, PUBLIC_FAUX_PAUS, ESCALATION, true, RESPONSE_RANGE);
+						murderer.ai.SetPersue(player, PUBLIC_FAUX_PAS, ESCALATION, true, RESPONSE_RANGE);
 
 					}
 				}

@@ -13,7 +13,7 @@ namespace GameBalanceOptions
         /// <summary>
         /// Delay in seconds before the toggle, so the report can show before play stops.
         /// </summary>
-        private const Single SECONDS_PER_TICK = 1.5f;
+        private const Single TOGGLE_DELAY_SECONDS = 1.5f;
 
         public PauseOnMurderReportedCommand(ConfigFile config) : base(config) { }
 
@@ -50,7 +50,7 @@ namespace GameBalanceOptions
 
             // A toggle, not a set: if the notebook is already open when this fires, it closes
             // instead.
-            new WaitInstruction(SECONDS_PER_TICK, new Action(InterfaceController.Instance.ToggleNotebookButton));
+            new WaitInstruction(TOGGLE_DELAY_SECONDS, new Action(InterfaceController.Instance.ToggleNotebookButton));
         }
     }
 }

@@ -48,7 +48,7 @@ namespace GameBalanceOptions
             {
                 // A computer counts only once past the boot and login screens, with a cursor
                 // shown, and only while the player is at this computer.
-                var isAnyCardReaderInUseForIllegalAction = GameObject.FindObjectsOfType<ComputerController>()
+                var computersInUseIllegally = GameObject.FindObjectsOfType<ComputerController>()
                     .Where(cc =>
                         cc.loggedInAs != Player.Instance &&
                         cc.currentApp.name != "Boot" &&
@@ -57,7 +57,7 @@ namespace GameBalanceOptions
                         Player.Instance.computerInteractable != null &&
                         cc.ic.interactable == Player.Instance.computerInteractable);
 
-                Player.Instance.illegalActionActive = isAnyCardReaderInUseForIllegalAction.Any();
+                Player.Instance.illegalActionActive = computersInUseIllegally.Any();
             }), UInt64.MaxValue);
         }
     }
