@@ -130,7 +130,7 @@ namespace GameBalanceOptions
 
 		public override void NotifyCustom(string eventDesc)
 		{
-			if (!_entry.Value || eventDesc != "OnPlayerKnockedOut") return;
+			if (!_entry.Value || eventDesc != Plugin.ON_PLAYER_KNOCKED_OUT) return;
 
 			var activeCases = CasePanelController.Instance.activeCases.CastToList<Case>();
 			if (activeCases.Count == 0) return;
@@ -296,13 +296,11 @@ namespace GameBalanceOptions
 		}
 		private void UpdatePrices()
 		{
-			Plugin.Logger.LogDebug($"UpdatePrices");
+			Plugin.Logger.LogDebug("UpdatePrices");
 			// Originals must be restored before recomputing, otherwise the formula would be
 			// applied on top of already adjusted prices and compound with each change.
 			ResetPrices();
 			_records.Clear();
-
-			var presetsByName = PresetList.ToLookup(ip => ip.presetName);
 
 			foreach (var preset in PresetList)
 			{

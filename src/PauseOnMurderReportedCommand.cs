@@ -50,7 +50,7 @@ namespace GameBalanceOptions
 
             // A toggle, not a set: if the notebook is already open when this fires, it closes
             // instead.
-            new WaitInstruction(TOGGLE_DELAY_SECONDS, new Action(InterfaceController.Instance.ToggleNotebookButton));
+            new WaitInstruction(TOGGLE_DELAY_SECONDS, InterfaceController.Instance.ToggleNotebookButton);
         }
     }
 }

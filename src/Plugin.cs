@@ -152,11 +152,11 @@ namespace GameBalanceOptions
 
             // A one-second delay before re-applying, so the effects come back after the save has
             // finished.
-            new WaitInstruction(1f, new Action(() =>
+            new WaitInstruction(1f, () =>
             {
                 foreach (var c in _commands)
                     c.NotifyRedoAndContinueEffects();
-            }), 0, this);
+            }, 0, this);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace GameBalanceOptions
 
             // The last argument is the largest ulong, so the poll keeps running until it is
             // cancelled.
-            _waitInstruction = new WaitInstruction(SECONDS_PER_TICK, new Action(() =>
+            _waitInstruction = new WaitInstruction(SECONDS_PER_TICK, () =>
             {
                 // A computer counts only once past the boot and login screens, with a cursor
                 // shown, and only while the player is at this computer.
@@ -58,7 +58,7 @@ namespace GameBalanceOptions
                         cc.ic.interactable == Player.Instance.computerInteractable);
 
                 Player.Instance.illegalActionActive = computersInUseIllegally.Any();
-            }), UInt64.MaxValue);
+            }, UInt64.MaxValue);
         }
     }
 }
