@@ -1,13 +1,8 @@
-using BepInEx;
-using BepInEx.Logging;
 using BepInEx.Configuration;
-using HarmonyLib;
 using System.Linq;
 using System.Collections.Generic;
 using CLSS;
 using SpyraxiCore;
-using UnityEngine.UI;
-using System.Runtime.CompilerServices;
 using System;
 using UnityEngine;
 

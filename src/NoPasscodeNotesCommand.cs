@@ -3,7 +3,6 @@ using CLSS;
 using SpyraxiCore;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 using static GameplayController;
 
 namespace GameBalanceOptions

@@ -1,7 +1,5 @@
 using BepInEx.Configuration;
 using SpyraxiCore;
-using System;
-using UnityEngine.Events;
 
 namespace GameBalanceOptions
 {
@@ -13,7 +11,7 @@ namespace GameBalanceOptions
         /// <summary>
         /// Delay in seconds before the toggle, so the report can show before play stops.
         /// </summary>
-        private const Single TOGGLE_DELAY_SECONDS = 1.5f;
+        private const float TOGGLE_DELAY_SECONDS = 1.5f;
 
         public PauseOnMurderReportedCommand(ConfigFile config) : base(config) { }
 
@@ -21,12 +19,12 @@ namespace GameBalanceOptions
         /// Mirrors the setting, but is forced false during undo so a murder detected mid-save
         /// causes no pause.
         /// </summary>
-        private Boolean _doPause;
+        private bool _doPause;
 
-        protected override String ConfigSettingKey => "PauseOnMurderReported";
-        protected override String ConfigSettingCategory => "Other";
-        protected override String ConfigSettingDescription => "If true, will pause the game automatically a few moments after a murder is reported.";
-        protected override Boolean DefaultValue => true;
+        protected override string ConfigSettingKey => "PauseOnMurderReported";
+        protected override string ConfigSettingCategory => "Other";
+        protected override string ConfigSettingDescription => "If true, will pause the game automatically a few moments after a murder is reported.";
+        protected override bool DefaultValue => true;
 
         public override void NotifyUndoAndSuspendEffects()
         {
@@ -34,12 +32,12 @@ namespace GameBalanceOptions
             base.NotifyUndoAndSuspendEffects();
         }
 
-        protected override void OnSettingChanged(Boolean newValue)
+        protected override void OnSettingChanged(bool newValue)
         {
             _doPause = newValue;
         }
 
-        public override void NotifyCustom(String eventDesc)
+        public override void NotifyCustom(string eventDesc)
         {
             if (!_doPause)
                 return;

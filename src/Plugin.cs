@@ -4,7 +4,6 @@ using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
 using HarmonyLib;
 using SpyraxiCore;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -37,7 +36,7 @@ namespace GameBalanceOptions
         /// Starts blocked so that no save or custom event reaches the commands before a game has
         /// started and the plugin is enabled.
         /// </summary>
-        private Boolean _blockCommands = true;
+        private bool _blockCommands = true;
         
         public Plugin() { }
 
@@ -64,7 +63,7 @@ namespace GameBalanceOptions
                 if (args.ChangedSetting.Definition.Key != "EnablePlugin")
                     return;
 
-                OnPluginEnabled((Boolean)args.ChangedSetting.BoxedValue);
+                OnPluginEnabled((bool)args.ChangedSetting.BoxedValue);
             };
 
             HarmonyHooksV33_17.OnGameStart.AddListener(OnGameStart_Plugin);
@@ -102,7 +101,7 @@ namespace GameBalanceOptions
         /// Disabling unpatches, blocks and undoes the effects. firstTimeThisGame skips the undo
         /// when the game starts disabled, because nothing has been applied yet.
         /// </summary>
-        private void OnPluginEnabled(Boolean isEnabled, Boolean firstTimeThisGame = false)
+        private void OnPluginEnabled(bool isEnabled, bool firstTimeThisGame = false)
         {
             if (isEnabled)
             {
@@ -212,7 +211,7 @@ namespace GameBalanceOptions
                 c.NotifyInteractableSpawnOrRespawn(interactable);
         }
 
-        internal void OnCustomEvent_Plugin(String eventDesc)
+        internal void OnCustomEvent_Plugin(string eventDesc)
         {
             Logger.LogDebug($"{eventDesc} detected");
 
@@ -224,7 +223,7 @@ namespace GameBalanceOptions
                 c.NotifyCustom(eventDesc);
         }
 
-        public override Boolean Unload()
+        public override bool Unload()
         {
             // Lets dependants clean up before BepInEx unloads the plugin.
             OnPluginUnload.Invoke();

@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using SpyraxiCore;
-using System;
 using System.Linq;
 using UnityEngine;
 
@@ -12,16 +11,16 @@ namespace GameBalanceOptions
     /// </summary>
     internal sealed class PublicCruncherUseIllegalCommand : ModCommand<bool>
     {
-        private const Single SECONDS_PER_TICK = 0.2f;
+        private const float SECONDS_PER_TICK = 0.2f;
 
         public PublicCruncherUseIllegalCommand(ConfigFile config) : base(config) { }
 
         private WaitInstruction? _waitInstruction;
 
-        protected override String ConfigSettingKey => "PublicCruncherUseIllegal";
-        protected override String ConfigSettingCategory => "Interactables";
-        protected override String ConfigSettingDescription => "If true, using a cruncher when logged in as someone else will constitute an illegal action.";
-        protected override Boolean DefaultValue => true;
+        protected override string ConfigSettingKey => "PublicCruncherUseIllegal";
+        protected override string ConfigSettingCategory => "Interactables";
+        protected override string ConfigSettingDescription => "If true, using a cruncher when logged in as someone else will constitute an illegal action.";
+        protected override bool DefaultValue => true;
 
         public override void NotifyUndoAndSuspendEffects()
         {
@@ -29,7 +28,7 @@ namespace GameBalanceOptions
             base.NotifyUndoAndSuspendEffects();
         }
 
-        protected override void OnSettingChanged(Boolean newValue)
+        protected override void OnSettingChanged(bool newValue)
         {
             // Cancels the previous poll so that repeated enables never leave two polls writing the
             // flag.
@@ -58,7 +57,7 @@ namespace GameBalanceOptions
                         cc.ic.interactable == Player.Instance.computerInteractable);
 
                 Player.Instance.illegalActionActive = computersInUseIllegally.Any();
-            }, UInt64.MaxValue);
+            }, ulong.MaxValue);
         }
     }
 }
